@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Silverlight.Weblog.Client.CoreBL.EventAggregator
 {

@@ -3,7 +3,7 @@ namespace Silverlight.Weblog.Client.DAL.RiaServices
     using System.Linq;
     using Events;
     using Microsoft.Practices.Composite.Events;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Silverlight.Weblog.UI.Web.RiaServices;
     using Weblog.Common.IoC;
     using Weblog.Server.DAL;

@@ -4,7 +4,7 @@ namespace Silverlight.Weblog.Client.DAL.Services
     using System.Windows.Ria;
     using Weblog.Common.IoC;
     using Microsoft.Practices.Composite.Events;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Server.DAL;
     using Interfaces;
     using Events;

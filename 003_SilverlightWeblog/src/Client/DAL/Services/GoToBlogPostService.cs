@@ -6,7 +6,7 @@ namespace Silverlight.Weblog.Client.DAL.Services
     using Events;
     using Interfaces;
     using Microsoft.Practices.Composite.Events;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Server.DAL;
 
     /// <summary>
