@@ -103,6 +103,8 @@ namespace Silverlight.Weblog.Client.DAL.Services
             eventAggragator.GetEvent<NavigateToBlogPostEvent>().Unsubscribe(NavigateToBlogPost);
             eventAggragator.GetEvent<GoToBlogPostPermlinkEvent>().Unsubscribe(NavigateToBlogPostPermlinkEvent);
             eventAggragator.GetEvent<NavigateToHomePageEvent>().Unsubscribe(NavigateToHomePage);
+            eventAggragator.GetEvent<DisplayCategoryEvent>().Unsubscribe(NavigateToCategory);
+            eventAggragator.GetEvent<SearchTermEvent>().Unsubscribe(NavigateToSearch);
         }
 
         #endregion
