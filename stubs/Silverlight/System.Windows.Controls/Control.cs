@@ -5,7 +5,18 @@ namespace System.Windows.Controls
     {
         public bool Focus()
         {
+            System.Windows.Input.FocusManager.FocusedElement = this;
             return true;
+        }
+
+        protected virtual void OnKeyDown(System.Windows.Input.KeyEventArgs e)
+        {
+        }
+
+        /// <summary>The stand-in's own member: the host calls it where the browser would deliver a key.</summary>
+        public void RaiseKeyDown(System.Windows.Input.KeyEventArgs e)
+        {
+            OnKeyDown(e);
         }
     }
 }

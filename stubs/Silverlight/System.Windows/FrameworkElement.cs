@@ -12,6 +12,9 @@ namespace System.Windows
     public class UIElement : DependencyObject
     {
         public Visibility Visibility { get; set; }
+
+        /// <summary>The panel or content control that holds this element, set by that container.</summary>
+        internal DependencyObject ParentObject { get; set; }
     }
 
     public class FrameworkElement : UIElement
@@ -24,6 +27,12 @@ namespace System.Windows
 
         public double Width { get; set; }
         public double Height { get; set; }
+        public Thickness Margin { get; set; }
+
+        public DependencyObject Parent
+        {
+            get { return ParentObject; }
+        }
 
         public virtual double ActualWidth
         {
