@@ -99,7 +99,7 @@ namespace C1.Silverlight.RichTextBox
                 }
                 else if (ChildView != null)
                 {
-                    switch (Element.GetValue(C1TextElement.VerticalAlignmentProperty))
+                    switch (Element.GetValue<C1VerticalAlignment>(C1TextElement.VerticalAlignmentProperty))
                     {
                         case C1VerticalAlignment.Middle:
                             // For a non-inline element, this aligns the child inside its

@@ -33,7 +33,7 @@ namespace C1.Silverlight.RichTextBox
 
             // The list's start number. With StartIndex 1 and two C1ListItem siblings before the
             // item, the marker reads 3.
-            int counter = (int)Element.GetValue(C1List.StartIndexProperty);           
+            int counter = Element.GetValue<int>(C1List.StartIndexProperty);           
             foreach (var line in lines)
             {
                 var items = line.Fragments;

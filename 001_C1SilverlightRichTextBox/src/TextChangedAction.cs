@@ -5,12 +5,16 @@ namespace C1.Silverlight.RichTextBox {
     /// </summary>
     public enum TextChangedAction {
 
-        Add,
+        Insert,
 
         Remove,
 
         Replace,
 
         StyleChange,
+
+        Delete,
+
+        Group,
     }
 }

@@ -501,7 +501,7 @@ namespace C1.Silverlight.RichTextBox.Documents
             {
                 Func<C1TextElement, bool> editable = e =>
                     e.IsEditable &&
-                    e.Visibility == Visibility.Visible &&
+                    e.Visibility == C1Visibility.Visible &&
                     !e.IsCollapsed;
 
                 // A caret may rest inside an editable element only if none of its children are
