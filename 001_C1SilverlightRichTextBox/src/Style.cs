@@ -64,7 +64,7 @@ namespace C1.Silverlight.RichTextBox
             if (_edges.Count == 0)
                 yield break;
             List<C1RangeStyle> applying = new List<C1RangeStyle>();
-            var start = _edges[0].Position;
+            C1TextPointer start = _edges[0].Position;
             // Sweeps the edges in position order and yields one segment between each pair of
             // distinct edge positions, combining every style open there. Segments are not clipped
             // to the range. With A on [0,10), B on [5,15) and a range of [6,8), this yields only

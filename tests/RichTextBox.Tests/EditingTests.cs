@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using System.Windows.Media;
 using C1.Silverlight.RichTextBox;
 using C1.Silverlight.RichTextBox.Documents;
 using Xunit;
@@ -97,6 +98,128 @@ namespace RichTextBox.Tests
             var other = new DelegateStyleOverride(r => new[] { new C1RangeStyle(new C1TextRange(At(run, 0), At(run, 5)), underline) });
             var merged = new StyleOverrideMerger(new IStyleOverride[] { styles, other });
             Assert.Equal("0-4:1 4-5:2 5-6:1 6-8:2 8-10:1", describe(merged));
+        }
+
+        static C1List List(params string[] items)
+        {
+            var list = new C1List();
+            foreach (var text in items)
+                list.Add(new C1ListItem { new C1Paragraph { new C1Run { Text = text } } });
+            return list;
+        }
+
+        static string Shape(C1TextElement element)
+        {
+            var run = element as C1Run;
+            if (run != null)
+                return "'" + run.Text + "'";
+            return element.GetType().Name.Substring(2) + "(" + string.Join(",", element.Children.Select(Shape)) + ")";
+        }
+
+        [Fact]
+        public void DeleteAcrossListItemsJoinsThemAndKeepsTheCaretStyle()
+        {
+            var doc = new C1Document { List("one", "two", "three") };
+            var items = doc.Children[0].Children;
+            Func<int, C1Run> text = i => (C1Run)items[i].Children[0].Children[0];
+
+            var caret = new C1TextRange(At(text(0), 1), At(text(1), 1)).Delete();
+            // the items are joined; the paragraphs within the joined item stay apart
+            Assert.Equal("Document(List(ListItem(Paragraph('o'),Paragraph('wo')),ListItem(Paragraph('three'))))", Shape(doc));
+            Assert.Equal(1, ((C1TextPointer)caret).TextOffset);
+
+            text(0).FontWeight = FontWeights.Bold;
+            caret = new C1TextRange(At(text(0), 0), At(text(1), 5)).Delete();
+            Assert.Equal("Document(List(ListItem(Paragraph(''))))", Shape(doc));
+            Assert.Equal(FontWeights.Bold, ((C1TextPointer)caret).Element.FontWeight);
+        }
+
+        [Fact]
+        public void ListsAreMadeAroundBlocksAndUndone()
+        {
+            var doc = Doc("a", "b", "c");
+            var range = new C1TextRange(At(Run(doc, 0), 0), At(Run(doc, 1), 1));
+            Assert.Null(range.List);
+
+            range.MakeList(TextMarkerStyle.Decimal);
+            Assert.Equal("Document(List(ListItem(Paragraph('a')),ListItem(Paragraph('b'))),Paragraph('c'))", Shape(doc));
+            Assert.Equal(TextMarkerStyle.Decimal, ((C1List)doc.Children[0]).MarkerStyle);
+            Assert.Equal(TextMarkerStyle.Decimal, doc.Children[0].Children[1].GetValue<TextMarkerStyle>(C1List.MarkerStyleProperty));
+            Assert.Same(doc.Children[0], range.List);
+
+            // a list of the second item alone: the first one leaves the list
+            new C1TextRange(At(range.Start.Element, 0)).UndoList();
+            Assert.Equal("Document(Paragraph('a'),List(ListItem(Paragraph('b'))),Paragraph('c'))", Shape(doc));
+
+            // a range over a list and a paragraph makes one list of them
+            new C1TextRange(At(Run(doc, 0), 0), At((C1Run)doc.Children[2].Children[0], 1)).MakeList();
+            Assert.Equal("Document(List(ListItem(Paragraph('a')),ListItem(Paragraph('b')),ListItem(Paragraph('c'))))", Shape(doc));
+
+            // Return in an empty item ends the list there
+            var last = (C1Run)doc.Children[0].Children[2].Children[0].Children[0];
+            last.Text = "";
+            At(last, 0).InsertHardLineBreak();
+            Assert.Equal("Document(List(ListItem(Paragraph('a')),ListItem(Paragraph('b'))),Paragraph(''))", Shape(doc));
+
+            // Return at the end of an item adds an item
+            var b = (C1Run)doc.Children[0].Children[1].Children[0].Children[0];
+            At(b, 1).InsertHardLineBreak();
+            Assert.Equal(3, doc.Children[0].Children.Count);
+        }
+
+        [Fact]
+        public void HyperlinksWrapTheRunsOfARangeAndAreRemoved()
+        {
+            var doc = Doc("Hello world!");
+            var uri = new Uri("http://example.com/");
+            var range = new C1TextRange(At(Run(doc, 0), 6), At(Run(doc, 0), 11));
+
+            range.MakeHyperlink(uri);
+            Assert.Equal("Paragraph('Hello ',Hyperlink('world'),'!')", Shape(doc.Children[0]));
+            var link = (C1Hyperlink)doc.Children[0].Children[1];
+            Assert.Equal(uri, link.NavigateUri);
+            Assert.Equal(C1TextDecorations.Underline, link.Children[0].TextDecorations);
+            Assert.Equal(Colors.Blue, ((SolidColorBrush)link.Children[0].Foreground).Color);
+
+            // a new link over part of the old one replaces it
+            new C1TextRange(At(link.Children[0], 1), At(link.Children[0], 3)).MakeHyperlink(uri);
+            Assert.Equal("Paragraph('Hello ','w',Hyperlink('or'),'ld','!')", Shape(doc.Children[0]));
+
+            doc.ContentRange.RemoveHyperlinks();
+            Assert.Equal("Paragraph('Hello ','w','or','ld','!')", Shape(doc.Children[0]));
+            Assert.Equal("Hello world!\n", doc.ContentRange.Text);
+        }
+
+        [Fact]
+        public void RangeStyleSweepSkipsEmptySegmentsAndRemoveRangeTakesTouchingStyles()
+        {
+            var doc = Doc("0123456789");
+            var run = Run(doc, 0);
+            Func<int, int, string, C1RangeStyle> style = (start, end, family) =>
+            {
+                var s = new C1TextElementStyle();
+                s[C1TextElement.FontFamilyProperty] = new FontFamily(family);
+                return new C1RangeStyle(new C1TextRange(At(run, start), At(run, end)), s);
+            };
+            var styles = new C1RangeStyleCollection { style(1, 3, "A"), style(3, 5, "B"), style(7, 9, "C") };
+            var changed = new List<C1TextRange>();
+            styles.StylesChanged += (s, e) => changed.Add(e.Range);
+            Func<int, int, string> sweep = (start, end) => string.Join(" ", styles.GetStyles(new C1TextRange(At(run, start), At(run, end)))
+                .Select(s => s.Range.Start.Offset + "-" + s.Range.End.Offset + ":" + s.Style[C1TextElement.FontFamilyProperty]));
+
+            Assert.Equal("1-3:A 3-5:B 7-9:C", sweep(0, 10));
+            Assert.Equal("3-5:B", sweep(4, 5));
+            Assert.Equal("", sweep(5, 7));
+
+            styles.RemoveRange(new C1TextRange(At(run, 5), At(run, 7)));
+            Assert.Equal(new[] { "A" }, styles.Take(1).Select(s => s.Style[C1TextElement.FontFamilyProperty].ToString()));
+            Assert.Single(styles);
+            Assert.Equal(2, changed.Count);
+            Assert.Equal("1-3:A", sweep(0, 10));
+
+            styles.Clear();
+            Assert.Equal("", sweep(0, 10));
+            Assert.Equal(3, changed.Count);
         }
     }
 }
