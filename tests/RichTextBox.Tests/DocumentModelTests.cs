@@ -103,6 +103,7 @@ namespace RichTextBox.Tests
         {
             var doc = new C1Document { Runs("ab"), Runs("cd", "e") };
             var tracked = new AutoTextPosition(new C1TextPointer(doc.Children[1], 1));
+            var range = new AutoTextRange(new C1TextRange(new C1TextPointer(doc.Children[0], 1), new C1TextPointer(doc.Children[1], 2)));
             C1TextChangedEventArgs change = null;
             doc.TextChanged += (s, e) => change = e;
 
@@ -110,11 +111,13 @@ namespace RichTextBox.Tests
             Assert.Single(doc.Children);
             Assert.Equal(TextChangedAction.Remove, change.Action);
             Assert.Equal(new C1TextPointer(doc.Children[0], 2), tracked.Value);
+            Assert.Equal(new C1TextPointer(doc.Children[0], 3), range.Value.End);
             Assert.Equal("abcde\n", doc.ContentRange.Text);
 
             change.Undo(change.Range.Start);
             Assert.Equal("ab\ncde\n", doc.ContentRange.Text);
             Assert.Equal(new C1TextPointer(doc.Children[1], 1), tracked.Value);
+            Assert.Equal("\ncde", range.Value.Text);
 
             Run(doc, 1).JoinSibling();
             Assert.Equal("cde", Run(doc, 1).Text);
