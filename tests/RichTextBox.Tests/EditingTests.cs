@@ -68,6 +68,11 @@ namespace RichTextBox.Tests
             var start = new C1TextRange(At(Run(doc, 0), 3), At(Run(doc, 1), 2)).Delete();
             Assert.Equal("Helh\nere\n", doc.ContentRange.Text);
             Assert.Equal(3, ((C1TextPointer)start).TextOffset);
+
+            // Return at the very end gives a new paragraph with a run for the caret
+            caret = doc.Children[0].Children.Last().ContentEnd.InsertHardLineBreak().ClosestCaret;
+            Assert.Equal("Helh\nere\n\n", doc.ContentRange.Text);
+            Assert.Same(Run(doc, 1), caret.Element);
         }
 
         [Fact]
