@@ -337,6 +337,10 @@ namespace C1.Silverlight.RichTextBox.Documents
 
             switch (hf.Node.Name)
             {
+                case "html":
+                case "head":
+                case "body":
+                    return null;
                 case "ul":
                     return new C1List();
                 case "ol":

@@ -88,10 +88,9 @@ namespace C1.Silverlight.RichTextBox.Documents
                         {
                             case "?xml:namespace":
                             case "script":
-                                // The flag is cleared before the check below, so this end tag is
-                                // kept as a fragment even though its start tag was dropped.
+                                // Dropped like its start tag, so it closes nothing.
                                 ignoreData = false;
-                                break;
+                                continue;
 
                             case "head":
                                 // Clears what head produced; the head end tag itself is then added
