@@ -467,6 +467,11 @@ namespace C1.Silverlight.RichTextBox.Documents
         /// </returns>
         protected virtual C1TextElement CloseTag(HtmlFragment hf, Uri baseUri, C1TextElement parent)
         {
+            // custom namespace tags opened nothing (see ParseTag)
+            if (hf.Node.Namespace == "urn:schemas-microsoft-com:office:office")
+            {
+                return parent;
+            }
             switch (hf.Node.Name)
             {
                 case "br":
@@ -949,10 +954,9 @@ namespace C1.Silverlight.RichTextBox.Documents
         /// </returns>
         protected static string GetStyleClass(string styleDef, Dictionary<string, string> styleSheet)
         {
-            // A style found in the sheet is referenced by its class name; this includes the
-            // built-in entries, whose class name is null and yields an empty class attribute
-            // unless BuildTag bypasses it first.
-            if (styleSheet != null && styleSheet.ContainsKey(styleDef))
+            // A style found in the sheet is referenced by its class name; the built-in entries
+            // have none, so where BuildTag does not bypass them they are written inline.
+            if (styleSheet != null && styleSheet.ContainsKey(styleDef) && styleSheet[styleDef] != null)
             {
                 return string.Format(_ic, " class=\"{0}\"", styleSheet[styleDef]);
             }
