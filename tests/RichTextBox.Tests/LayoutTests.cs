@@ -54,8 +54,113 @@ namespace RichTextBox.Tests
             Assert.Equal("Second", Text(Lines(vm, doc.Children[1]).Single()));
             Assert.Equal(15.6f * 2 + 10, Lines(vm, doc.Children[1])[0].Top, 3);
 
-            var drawn = Drawn(vm).ToList();
-            foreach (var t in drawn) Console.WriteLine(t.Text + " " + t.Width + "," + t.Height);
+            var drawn = Drawn(vm).Select(t => t.Text + "@" + t.Width + "," + Math.Round(t.Height, 1));
+            Assert.Equal(new[] { "Hello world, @0,0", "wrap me@0,15.6", "Second@0,41.2" }, drawn);
+        }
+
+        [Fact]
+        public void NarrowerWidthWrapsMoreAndEditsAndNewlinesReflow()
+        {
+            var doc = DocumentModelTests.Doc("aa bb cc dd");
+            Canvas panel;
+            var vm = Layout(doc, 100 * Char, out panel);
+            var paragraph = doc.Children[0];
+            Assert.Single(Lines(vm, paragraph));
+
+            vm.AvailableSize = new Sizef(6 * Char, float.PositiveInfinity);
+            Assert.Equal(new[] { "aa bb ", "cc dd" }, Lines(vm, paragraph).Select(Text));
+            vm.AvailableSize = new Sizef(3 * Char, float.PositiveInfinity);
+            Assert.Equal(new[] { "aa ", "bb ", "cc ", "dd" }, Lines(vm, paragraph).Select(Text));
+            // a word wider than the line is cut where it overflows
+            vm.AvailableSize = new Sizef(1.5f * Char, float.PositiveInfinity);
+            Assert.Equal("a", Text(Lines(vm, paragraph)[0]));
+
+            vm.AvailableSize = new Sizef(6 * Char, float.PositiveInfinity);
+            DocumentModelTests.Run(doc, 0).Insert(2, "\nx");
+            Assert.Equal(new[] { "aa\n", "x bb ", "cc dd" }, Lines(vm, paragraph).Select(Text));
+            Assert.Contains(Drawn(vm), t => t.Text == "x bb " && Math.Abs(t.Height - 15.6) < 0.01);
+        }
+
+        [Fact]
+        public void ListMarkersAreNumberedFromStartIndexBesideTheirItems()
+        {
+            var doc = new C1Document();
+            var list = new C1List { StartIndex = 3, MarkerStyle = TextMarkerStyle.UpperRoman };
+            foreach (var text in new[] { "one", "two" })
+                list.Add(new C1ListItem { Children = { new C1Paragraph { new C1Run { Text = text } } } });
+            doc.Children.Add(list);
+            Canvas panel;
+            var vm = Layout(doc, 200, out panel);
+
+            var markers = vm._canvas.Children.OfType<TextBlock>().ToList();
+            Assert.Equal(new[] { "III. ", "IV. " }, markers.Select(m => m.Text));
+            var second = Lines(vm, list.Children[1].Children[0])[0];
+            Assert.Equal(40, second.Left);
+            Assert.Equal(second.Left - markers[1].ActualWidth, Canvas.GetLeft(markers[1]), 3);
+            Assert.True(Canvas.GetTop(markers[1]) > Canvas.GetTop(markers[0]));
+        }
+
+        [Fact]
+        public void TableCellsArePlacedWithTheirSpans()
+        {
+            var doc = new C1Document();
+            var table = new C1Table { BorderSpacing = new Size(2, 2) };
+            Func<string, C1TableCell> cell = text => new C1TableCell { new C1Paragraph { Margin = new Thickness(), Children = { new C1Run { Text = text } } } };
+            var wide = cell("wide");
+            wide.ColumnSpan = 2;
+            var tall = cell("t");
+            tall.RowSpan = 2;
+            table.Add(new C1TableRowGroup
+            {
+                new C1TableRow { Children = { wide, tall } },
+                new C1TableRow { Children = { cell("ab"), cell("abc") } }
+            });
+            doc.Children.Add(table);
+            Canvas panel;
+            var vm = Layout(doc, 500, out panel);
+
+            var rows = ((BoxView)vm.GetView(table)).Content.Lines;
+            Assert.Equal(new[] { 2, 2 }, rows.Select(r => r.Fragments.Count));
+            // columns are as wide as "ab", "abc" and "t"; "wide" spans the first two
+            Assert.Equal(new[] { 2f, 2 + 2 * Char + 2, 2 + 5 * Char + 4 }, new[] { rows[1].Fragments[0].Left, rows[1].Fragments[1].Left, rows[0].Fragments[1].Left });
+            Assert.Equal(5 * Char + 2, rows[0].Fragments[0].Width, 3);
+            Assert.Equal(2 + 15.6f + 2, rows[1].Top, 3);
+            Assert.Equal(2 * 15.6f + 2, vm.GetView(tall).FinalSize.Height, 3);
+            Assert.Equal(2 + 6 * Char + 6, vm.GetView(table).DesiredSize.Width, 3);
+            Assert.Contains(Drawn(vm), t => t.Text == "abc" && t.Width == 2 + 2 * Char + 2);
+        }
+
+        [Fact]
+        public void HitTestsMapPointsPositionsAndNextLines()
+        {
+            var doc = DocumentModelTests.Doc("Hello world, wrap me", "Second");
+            Canvas panel;
+            var vm = Layout(doc, 12 * Char, out panel);
+            var run = DocumentModelTests.Run(doc, 0);
+            var second = DocumentModelTests.Run(doc, 1);
+
+            // point to position: the closest character edge on the line under the point
+            Assert.Equal(new C1TextPointer(run, 15), vm.GetPositionFromPoint(new Point(2.2 * Char, 20)));
+            Assert.Equal(new C1TextPointer(second, 6), vm.GetPositionFromPoint(new Point(50 * Char, 45)));
+            Assert.Equal(second, vm.GetElementFromPoint(new Point(3 * Char, 45)));
+            Assert.Equal(doc.Children[1], vm.GetElementFromPoint(new Point(10 * Char, 45)));
+
+            // position to rectangle; at a wrap a backward position stays at the end of the first line, before its trailing space
+            Func<C1TextPointer, string> rect = p =>
+            {
+                var r = vm.GetRectFromPosition(p);
+                return string.Format("{0:0.#},{1:0.#},{2:0.#},{3:0.#}", r.X / Char, r.Y, r.Width, r.Height);
+            };
+            Assert.Equal("2,15.6,0,15.6", rect(new C1TextPointer(run, 15)));
+            Assert.Equal("0,15.6,0,15.6", rect(new C1TextPointer(run, 13)));
+            Assert.Equal("12,0,0,15.6", rect(new C1TextPointer(run, 13, LogicalDirection.Backward)));
+
+            // the next line at the same x, within the paragraph, then into the next one, then none
+            Assert.Equal(new C1TextPointer(run, 16), vm.GetPositionInNextLine(LogicalDirection.Forward, new C1TextPointer(run, 3), 3 * Char));
+            Assert.Equal(new C1TextPointer(second, 2), vm.GetPositionInNextLine(LogicalDirection.Forward, new C1TextPointer(run, 15), 2 * Char));
+            Assert.Equal(new C1TextPointer(run, 15), vm.GetPositionInNextLine(LogicalDirection.Backward, new C1TextPointer(second, 2), 2 * Char));
+            var last = new C1TextPointer(second, 2);
+            Assert.Same(last, vm.GetPositionInNextLine(LogicalDirection.Forward, last, 2 * Char));
         }
     }
 }
