@@ -499,7 +499,7 @@ namespace C1.Silverlight.RichTextBox
             if (chunk.Background != null)
                 AddRectangle(canvas, chunk.Left, top, chunk.Width, fragment.Height, chunk.Background, ViewManager.BackgroundLayer);
 
-            if (selection != null)
+            if (selection != null && selection.Start < chunk.Range.End && chunk.Range.Start < selection.End)
             {
                 int start = selection.Start > chunk.Range.Start ? selection.Start.Offset : chunk.Range.Start.Offset;
                 int end = selection.End < chunk.Range.End ? selection.End.Offset : chunk.Range.End.Offset;

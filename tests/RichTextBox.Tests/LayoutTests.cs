@@ -79,6 +79,9 @@ namespace RichTextBox.Tests
             DocumentModelTests.Run(doc, 0).Insert(2, "\nx");
             Assert.Equal(new[] { "aa\n", "x bb ", "cc dd" }, Lines(vm, paragraph).Select(Text));
             Assert.Contains(Drawn(vm), t => t.Text == "x bb " && Math.Abs(t.Height - 15.6) < 0.01);
+            // an inherited value set on the document reaches the paragraph's layout
+            doc.FontSize = 24;
+            Assert.Equal(new[] { "aa\n", "x ", "bb ", "cc ", "dd" }, Lines(vm, paragraph).Select(Text));
         }
 
         [Fact]
@@ -161,6 +164,39 @@ namespace RichTextBox.Tests
             Assert.Equal(new C1TextPointer(run, 15), vm.GetPositionInNextLine(LogicalDirection.Backward, new C1TextPointer(second, 2), 2 * Char));
             var last = new C1TextPointer(second, 2);
             Assert.Same(last, vm.GetPositionInNextLine(LogicalDirection.Forward, last, 2 * Char));
+        }
+
+        [Fact]
+        public void DrawingSplitsTextByStyleOverridesAndDrawsSelectionAndCaret()
+        {
+            var doc = DocumentModelTests.Doc("abcdef", "ghi");
+            var run = DocumentModelTests.Run(doc, 0);
+            var red = new SolidColorBrush(Colors.Red);
+            var style = new C1TextElementStyle();
+            style[C1TextElement.ForegroundProperty] = red;
+            var overrides = new C1RangeStyleCollection { new C1RangeStyle(new C1TextRange(new C1TextPointer(run, 2), new C1TextPointer(run, 4)), style) };
+            var panel = new Canvas();
+            var vm = new ViewManager(doc, panel, 4) { StyleOverride = overrides, SelectionBackground = new SolidColorBrush(Colors.Blue) };
+            vm.Selection = new C1TextRange(new C1TextPointer(run, 3), new C1TextPointer(run, 5));
+            vm.DrawSelection = true;
+            vm.AvailableSize = new Sizef(200, float.PositiveInfinity);
+            vm.Viewport = new Rect(0, 0, 200, 100);
+
+            var line = vm._canvas.Children.OfType<Canvas>().ToList();
+            var texts = line[0].Children.OfType<TextBlock>().ToList();
+            Assert.Equal(new[] { "ab", "cd", "ef" }, texts.Select(t => t.Text));
+            Assert.Same(red, texts[1].Foreground);
+            Assert.Equal(4 * Char, Canvas.GetLeft(texts[2]), 3);
+            // the selection covers characters 3 and 4 of the first paragraph only
+            var marks = line.SelectMany(c => c.Children.OfType<Border>()).Select(b => Math.Round(Canvas.GetLeft(b) / Char, 1) + "+" + Math.Round(b.Width / Char, 1));
+            Assert.Equal(new[] { "3+1", "4+1" }, marks);
+
+            vm.DrawSelection = false;
+            vm.Selection = new C1TextRange(new C1TextPointer(DocumentModelTests.Run(doc, 1), 1));
+            vm.DrawCaret = true;
+            var caret = vm._canvas.Children.OfType<Canvas>().SelectMany(c => c.Children.OfType<Border>()).Single();
+            Assert.Equal(Char, Canvas.GetLeft(caret), 3);
+            Assert.Equal(1, caret.Width);
         }
     }
 }
