@@ -108,10 +108,19 @@ namespace C1.Silverlight.RichTextBox
                 line.RelativeLeft = (float)Element.GetValue<double>(C1Block.TextIndentProperty);
 
             int i = 0, offset = 0;
+            C1TextElement block = null;
             while (i < items.Count)
             {
                 var item = items[i];
                 var run = item as C1Run;
+                // Inlines of two blocks that have no view (sections) never share a line.
+                if (item is C1Inline && offset == 0)
+                {
+                    var container = BlockOf(item);
+                    if (container != block)
+                        line = EndLine(lines, line);
+                    block = container;
+                }
                 if (run == null)
                 {
                     var view = ViewManager.GetView(item);
@@ -217,6 +226,17 @@ namespace C1.Silverlight.RichTextBox
             }
             EndLine(lines, line);
             return lines;
+        }
+
+        /// <summary>
+        /// The nearest block holding the item below this view's element, or the element itself.
+        /// </summary>
+        private C1TextElement BlockOf(C1TextElement item)
+        {
+            var element = item.Parent;
+            while (element != Element && !(element is C1Block))
+                element = element.Parent;
+            return element;
         }
 
         private LineFragment NewFragment(C1Run run, int offset, float height)

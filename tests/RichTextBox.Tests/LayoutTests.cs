@@ -82,6 +82,12 @@ namespace RichTextBox.Tests
             // an inherited value set on the document reaches the paragraph's layout
             doc.FontSize = 24;
             Assert.Equal(new[] { "aa\n", "x ", "bb ", "cc ", "dd" }, Lines(vm, paragraph).Select(Text));
+
+            // a section has no view: its inlines flow in the document's lines, but never on one
+            // line with another section's
+            var sections = new C1Document { new C1Section { Children = { new C1Run { Text = "A" } } }, new C1Section { Children = { new C1Run { Text = "B" } } } };
+            vm = Layout(sections, 100, out panel);
+            Assert.Equal(new[] { "A", "B" }, Lines(vm, sections).Select(Text));
         }
 
         [Fact]
