@@ -36,7 +36,7 @@ namespace System.Windows.Controls
         public bool IsOpen { get; set; }
     }
 
-    public class TextBox : Control
+    public partial class TextBox : Control
     {
         public TextBox()
         {

@@ -1,11 +1,16 @@
 // Stand-in for Silverlight's System.Windows.Controls.Control: a FrameworkElement that can take focus.
 namespace System.Windows.Controls
 {
-    public class Control : FrameworkElement
+    public partial class Control : FrameworkElement
     {
         public bool Focus()
         {
+            bool changed = System.Windows.Input.FocusManager.FocusedElement != this;
             System.Windows.Input.FocusManager.FocusedElement = this;
+            if (changed)
+            {
+                OnGotFocus(new RoutedEventArgs());
+            }
             return true;
         }
 
@@ -17,6 +22,11 @@ namespace System.Windows.Controls
         public void RaiseKeyDown(System.Windows.Input.KeyEventArgs e)
         {
             OnKeyDown(e);
+            // Then the KeyDown handlers, unless OnKeyDown took the key.
+            if (!e.Handled && KeyDown != null)
+            {
+                KeyDown(this, e);
+            }
         }
     }
 }

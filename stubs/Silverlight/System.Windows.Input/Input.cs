@@ -38,7 +38,7 @@ namespace System.Windows.Input
         public bool Handled { get; set; }
     }
 
-    public static class Keyboard
+    public static partial class Keyboard
     {
         /// <summary>The modifier keys held down; the host sets them (the stand-in's own setter).</summary>
         public static ModifierKeys Modifiers { get; set; }
