@@ -187,7 +187,11 @@ namespace C1.Silverlight.RichTextBox
 
         private void UpdateSize()
         {
-            _viewManager.AvailableSize = new Sizef((float)_size.Width, (float)_size.Height);
+            // Until the control is arranged there is no width to lay the document out at.
+            if (_size.Width <= 0)
+                return;
+            // The document is as tall as its content; the viewport shows the part that fits.
+            _viewManager.AvailableSize = new Sizef((float)_size.Width, float.PositiveInfinity);
             _viewManager.Viewport = new Rect(_viewManager.Viewport.Left, _viewManager.Viewport.Top, _size.Width, _size.Height);
         }
 
