@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -133,12 +134,18 @@ namespace RichTextBox.Tests
             C1RichTextBox rtb = Create("<p>Plain <b>tipped</b></p>");
             ToolTip tip = new ToolTip { Content = "Bold" };
             After(rtb, "tip").Element.ToolTip = tip;
+            DateTime entered = DateTime.Now;
             rtb.RaiseMouseMove(PointAt(rtb, "ti"));
             Dispatcher.Current.Pump();
             Assert.False(tip.IsOpen);
-            Thread.Sleep(600);
-            Dispatcher.Current.Pump();
+            // The timer ticks on the thread pool, which parallel tests can hold up.
+            for (int i = 0; i < 200 && !tip.IsOpen; i++)
+            {
+                Thread.Sleep(20);
+                Dispatcher.Current.Pump();
+            }
             Assert.True(tip.IsOpen);
+            Assert.True(DateTime.Now - entered >= TimeSpan.FromMilliseconds(400));
             rtb.RaiseMouseLeave();
             Assert.False(tip.IsOpen);
         }
