@@ -11,6 +11,9 @@ using C1.Silverlight.RichTextBox;
 using C1.Silverlight.RichTextBox.Documents;
 using Xunit;
 
+// The stand-in's dispatcher is one for the whole process, so the tests that pump it don't run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RichTextBox.Tests
 {
     public class ControlTests
