@@ -12,7 +12,8 @@ using C1.Silverlight.RichTextBox.Documents;
 namespace C1.Silverlight.RichTextBox
 {
     /// <summary>
-    /// A control that shows and edits a rich text document, given as a <see cref="T:C1.Silverlight.RichTextBox.Documents.C1Document"/> or as HTML.
+    /// A control that shows and edits a rich text document, given as a
+    /// <see cref="T:C1.Silverlight.RichTextBox.Documents.C1Document"/> or as HTML.
     /// </summary>
     public class C1RichTextBox : Control
     {
