@@ -536,6 +536,7 @@ namespace C1.Silverlight.RichTextBox
                 FontWeight = chunk.FontWeight,
                 FontStyle = chunk.FontStyle,
                 Foreground = chunk.Foreground,
+                Effect = chunk.TextEffect,
                 LineStackingStrategy = LineStackingStrategy.BlockLineHeight,
                 LineHeight = fragment.Height
             };

@@ -28,6 +28,8 @@ namespace C1.Silverlight.RichTextBox
         private CellGrid _grid;
         private float[] _columnX = new float[0], _columnWidth = new float[0], _columnGap = new float[1];
         private float[] _rowY = new float[0], _rowHeight = new float[0], _rowGap = new float[1];
+        // The element holding the cells that start in each grid row.
+        private C1TextElement[] _rows = new C1TextElement[0];
 
         public TableView(ViewManager viewManager, C1TextElement element)
             : base(viewManager, element)
@@ -249,11 +251,13 @@ namespace C1.Silverlight.RichTextBox
                 float height = rows > 0 ? _rowY[rows - 1] + _rowHeight[rows - 1] + _rowGap[rows] : 0;
 
                 var lines = new List<Line>();
+                _rows = new C1TextElement[rows];
                 for (int r = 0; r < rows; r++)
                 {
                     var rowCells = cells.Where(i => i.Row == r).OrderBy(i => i.Column).ToList();
                     if (rowCells.Count == 0)
                         continue;
+                    _rows[r] = rowCells[0].Cell.Parent;
                     var line = new Line(this) { RelativeTop = _rowY[r], RelativeLeft = _columnX[rowCells[0].Column] };
                     for (int k = 0; k < rowCells.Count; k++)
                     {
@@ -331,6 +335,11 @@ namespace C1.Silverlight.RichTextBox
             for (int c = 0; table != null && c < columns && c < table.Columns.Count && rows > 0; c++)
                 if (table.Columns[c].Background != null)
                     AddRectangle(canvas, _columnX[c], _rowY[0], _columnWidth[c], height - _rowY[0], table.Columns[c].Background);
+
+            // Row backgrounds go over the column backgrounds, across the table's columns.
+            for (int r = 0; r < rows && r < _rows.Length && columns > 0; r++)
+                if (_rows[r] is C1TableRow && _rows[r].Background != null)
+                    AddRectangle(canvas, _columnX[0], _rowY[r], _columnX[columns - 1] + _columnWidth[columns - 1] - _columnX[0], _rowHeight[r], _rows[r].Background);
 
             if (_grid != null && Collapse)
             {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Effects;
 using C1.Silverlight.RichTextBox;
 using C1.Silverlight.RichTextBox.Documents;
 using Xunit;
@@ -15,6 +16,10 @@ namespace RichTextBox.Tests
         // The stand-in's TextBlock makes each character 0.6 x FontSize wide: 7.2 at the default 12;
         // a run line is 12 x LineHeight 1.3 = 15.6 tall.
         const float Char = 7.2f;
+
+        class Glow : Effect
+        {
+        }
 
         static ViewManager Layout(C1Document doc, float width, out Canvas panel)
         {
@@ -115,13 +120,14 @@ namespace RichTextBox.Tests
             var doc = new C1Document();
             var table = new C1Table { BorderSpacing = new Size(2, 2) };
             Func<string, C1TableCell> cell = text => new C1TableCell { new C1Paragraph { Margin = new Thickness(), Children = { new C1Run { Text = text } } } };
+            var yellow = new SolidColorBrush(Colors.Yellow);
             var wide = cell("wide");
             wide.ColumnSpan = 2;
             var tall = cell("t");
             tall.RowSpan = 2;
             table.Add(new C1TableRowGroup
             {
-                new C1TableRow { Children = { wide, tall } },
+                new C1TableRow { Background = yellow, Children = { wide, tall } },
                 new C1TableRow { Children = { cell("ab"), cell("abc") } }
             });
             doc.Children.Add(table);
@@ -137,6 +143,11 @@ namespace RichTextBox.Tests
             Assert.Equal(2 * 15.6f + 2, vm.GetView(tall).FinalSize.Height, 3);
             Assert.Equal(2 + 6 * Char + 6, vm.GetView(table).DesiredSize.Width, 3);
             Assert.Contains(Drawn(vm), t => t.Text == "abc" && t.Width == 2 + 2 * Char + 2);
+            // the first row's background spans the three columns (6 x Char + 4), behind the cells' text
+            var back = vm._canvas.Children.OfType<Canvas>().Single(c => c.Children.OfType<Border>().Any(b => b.Background == yellow));
+            var row = back.Children.OfType<Border>().Single();
+            Assert.Equal("2,2,47.2,15.6", string.Format("{0:0.#},{1:0.#},{2:0.#},{3:0.#}", Canvas.GetLeft(back) + Canvas.GetLeft(row), Canvas.GetTop(back) + Canvas.GetTop(row), row.Width, row.Height));
+            Assert.True(Canvas.GetZIndex(back) < ViewManager.BackgroundLayer);
         }
 
         [Fact]
@@ -178,6 +189,8 @@ namespace RichTextBox.Tests
             var doc = DocumentModelTests.Doc("abcdef", "ghi");
             var run = DocumentModelTests.Run(doc, 0);
             var red = new SolidColorBrush(Colors.Red);
+            var glow = new Glow();
+            run.TextEffect = glow;
             var style = new C1TextElementStyle();
             style[C1TextElement.ForegroundProperty] = red;
             var overrides = new C1RangeStyleCollection { new C1RangeStyle(new C1TextRange(new C1TextPointer(run, 2), new C1TextPointer(run, 4)), style) };
@@ -192,6 +205,7 @@ namespace RichTextBox.Tests
             var texts = line[0].Children.OfType<TextBlock>().ToList();
             Assert.Equal(new[] { "ab", "cd", "ef" }, texts.Select(t => t.Text));
             Assert.Same(red, texts[1].Foreground);
+            Assert.All(texts, t => Assert.Same(glow, t.Effect));
             Assert.Equal(4 * Char, Canvas.GetLeft(texts[2]), 3);
             // the selection covers characters 3 and 4 of the first paragraph only
             var marks = line.SelectMany(c => c.Children.OfType<Border>()).Select(b => Math.Round(Canvas.GetLeft(b) / Char, 1) + "+" + Math.Round(b.Width / Char, 1));

@@ -1,6 +1,8 @@
 // Stand-in for Silverlight's System.Windows.UIElement and FrameworkElement: plain objects with the size
 // properties; Width and Height are NaN until set, ActualWidth and ActualHeight are what a derived
-// element reports (0 where it measures nothing).
+// element reports (0 where it measures nothing); an element's Effect is a value it only keeps.
+using System.Windows.Media.Effects;
+
 namespace System.Windows
 {
     public enum Visibility
@@ -12,6 +14,7 @@ namespace System.Windows
     public class UIElement : DependencyObject
     {
         public Visibility Visibility { get; set; }
+        public Effect Effect { get; set; }
 
         /// <summary>The panel or content control that holds this element, set by that container.</summary>
         internal DependencyObject ParentObject { get; set; }
