@@ -36,6 +36,22 @@ namespace C1.Silverlight.RichTextBox
         private Brush _selectionBackground;
         private List<IStyleOverride> _attachedOverrides = new List<IStyleOverride>();
         private C1TextElement _toolTipElement;
+        // The history: the changes of the step being recorded, the steps to undo and the undone steps to redo.
+        private List<RecordedChange> _step = new List<RecordedChange>();
+        private Stack<List<RecordedChange>> _undoSteps = new Stack<List<RecordedChange>>();
+        private Stack<List<RecordedChange>> _redoSteps = new Stack<List<RecordedChange>>();
+        private bool _replaying;
+
+        /// <summary>
+        /// A change of the history with the places where its range starts and ends: the child
+        /// indexes from the document down to the element, then the offset. Undoing a removal puts
+        /// back a copy of what was removed, so the changes recorded before it are found by place.
+        /// </summary>
+        private class RecordedChange
+        {
+            public C1TextChangedEventArgs Change;
+            public List<int> Start, End;
+        }
 
         /// <summary>
         /// Creates a new C1RichTextBox holding an empty document.
@@ -55,6 +71,8 @@ namespace C1.Silverlight.RichTextBox
                 _textBox.Filter.Add(new Shortcut(ModifierKeys.None, key));
             }
             _textBox.Filter.Add(new Shortcut(ModifierKeys.Shift, Key.Enter));
+            _textBox.Filter.Add(new Shortcut(ModifierKeys.Control, Key.Z));
+            _textBox.Filter.Add(new Shortcut(ModifierKeys.Control, Key.Y));
             _textBox.KeyDown += OnTextBoxKeyDown;
             _textBox.TextChanged += OnTextBoxTextChanged;
 
@@ -82,14 +100,18 @@ namespace C1.Silverlight.RichTextBox
                 // Clean leaves the old canvases on the panel; the new view manager adds its own.
                 _panel.Children.Clear();
                 _document = value;
+                // Subscribed before the view manager, so the selection is moved before it redraws.
+                _document.TextChanged += OnDocumentTextChanged;
                 _viewManager = new ViewManager(_document, _panel, _tabSize);
                 _viewManager.StyleOverride = new StyleOverrideMerger(new IStyleOverride[] { RangeStyles }.Concat(StyleOverrides));
                 _viewManager.SelectionBackground = _selectionBackground;
                 _viewManager.DrawSelection = true;
                 _viewManager.DrawCaret = true;
-                _document.TextChanged += OnDocumentTextChanged;
                 _selection = null;
                 Selection = new C1TextRange(_document.ContentStart.ClosestCaret, _document.ContentStart.ClosestCaret);
+                _step.Clear();
+                _undoSteps.Clear();
+                _redoSteps.Clear();
                 UpdateSize();
                 CalculatedDependencyProperty.Update(this, HtmlProperty);
             }
@@ -286,14 +308,24 @@ namespace C1.Silverlight.RichTextBox
             if (text.Length > 0)
             {
                 _textBox.Text = string.Empty;
+                EndStep();
                 C1TextPointer end = EditExtensions.ReplaceText(Selection, text, null).End;
                 Selection = new C1TextRange(end, end);
+                EndStep();
             }
         }
 
         private void OnTextBoxKeyDown(object sender, KeyEventArgs e)
         {
             ToolTipHelper.CloseToolTip(e);
+            if ((e.Key == Key.Z || e.Key == Key.Y) && Keyboard.Modifiers == ModifierKeys.Control)
+            {
+                Replay(e.Key == Key.Z);
+                e.Handled = true;
+                return;
+            }
+            // The changes that the host made since the last input are a step of their own.
+            EndStep();
             C1TextRange selection = Selection;
             C1TextPointer caret;
             switch (e.Key)
@@ -337,7 +369,73 @@ namespace C1.Silverlight.RichTextBox
             }
             caret = caret.ClosestCaret;
             Selection = new C1TextRange(caret, caret);
+            EndStep();
             e.Handled = true;
+        }
+
+        /// <summary>
+        /// Ends the step being recorded; a step holding no change is dropped.
+        /// </summary>
+        private void EndStep()
+        {
+            if (_step.Count > 0)
+            {
+                _undoSteps.Push(_step);
+                _step = new List<RecordedChange>();
+            }
+        }
+
+        /// <summary>
+        /// Undoes the last step, its changes newest first, and puts the caret where it began; or
+        /// redoes the last undone step, its changes oldest first, and puts the caret at its end.
+        /// </summary>
+        private void Replay(bool undo)
+        {
+            EndStep();
+            Stack<List<RecordedChange>> steps = undo ? _undoSteps : _redoSteps;
+            if (steps.Count == 0)
+                return;
+            List<RecordedChange> step = steps.Pop();
+            C1TextPointer caret = null;
+            _replaying = true;
+            try
+            {
+                for (int i = 0; i < step.Count; i++)
+                {
+                    RecordedChange change = step[undo ? step.Count - 1 - i : i];
+                    caret = FindPlace(change.Start);
+                    (undo ? change.Change.Undo : change.Change.Redo)(caret);
+                    if (!undo)
+                        caret = FindPlace(change.End);
+                }
+            }
+            finally
+            {
+                _replaying = false;
+            }
+            (undo ? _redoSteps : _undoSteps).Push(step);
+            caret = caret.ClosestCaret;
+            Selection = new C1TextRange(caret, caret);
+        }
+
+        private static List<int> PlaceOf(C1TextPointer position)
+        {
+            List<int> place = new List<int> { position.Offset };
+            for (C1TextElement element = position.Element; element.Parent != null; element = element.Parent)
+            {
+                place.Insert(0, element.Index);
+            }
+            return place;
+        }
+
+        private C1TextPointer FindPlace(List<int> place)
+        {
+            C1TextElement element = _document;
+            for (int i = 0; i < place.Count - 1; i++)
+            {
+                element = element.Children[place[i]];
+            }
+            return new C1TextPointer(element, place[place.Count - 1]);
         }
 
         #endregion
@@ -349,6 +447,11 @@ namespace C1.Silverlight.RichTextBox
             // The tracked selection has been moved by the edit; the view manager draws it there.
             _viewManager.Selection = _selection;
             CalculatedDependencyProperty.Update(this, HtmlProperty);
+            if (!_replaying)
+            {
+                _step.Add(new RecordedChange { Change = e, Start = PlaceOf(e.Range.Start), End = PlaceOf(e.Range.End) });
+                _redoSteps.Clear();
+            }
         }
 
         private void OnStyleOverridesChanged(object sender, NotifyCollectionChangedEventArgs e)

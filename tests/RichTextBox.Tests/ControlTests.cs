@@ -119,6 +119,39 @@ namespace RichTextBox.Tests
         }
 
         [Fact]
+        public void CtrlZUndoesAndCtrlYRedoesOneInputAtATime()
+        {
+            C1RichTextBox rtb = Create("<p>Hello</p><p>There</p>");
+            rtb.Selection = new C1TextRange(After(rtb, "Hello"));
+            rtb.Focus();
+            List<string> html = new List<string> { rtb.Html };
+            // typing, a new paragraph, a Back that joins it again, a Back that deletes a letter
+            Keyboard.Type(" you");
+            html.Add(rtb.Html);
+            foreach (Key key in new Key[] { Key.Enter, Key.Back, Key.Back })
+            {
+                Keyboard.Press(key);
+                html.Add(rtb.Html);
+            }
+            Assert.Equal("Hello yo|There", Paragraphs(rtb));
+            for (int i = html.Count - 2; i >= 0; i--)
+            {
+                Keyboard.Press(Key.Z, ModifierKeys.Control);
+                Assert.Equal(html[i], rtb.Html);
+            }
+            Assert.Equal(After(rtb, "Hello"), rtb.Selection.Start);
+            // nothing is left to undo
+            Keyboard.Press(Key.Z, ModifierKeys.Control);
+            Assert.Equal(html[0], rtb.Html);
+            for (int i = 1; i < html.Count; i++)
+            {
+                Keyboard.Press(Key.Y, ModifierKeys.Control);
+            }
+            Assert.Equal(html[html.Count - 1], rtb.Html);
+            Assert.Equal(After(rtb, "Hello yo"), rtb.Selection.Start);
+        }
+
+        [Fact]
         public void RangeStyleIsDrawnUntilItIsRemoved()
         {
             C1RichTextBox rtb = Create("<p>Hello there</p>");

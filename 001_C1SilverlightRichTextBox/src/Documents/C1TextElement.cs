@@ -1346,7 +1346,7 @@ namespace C1.Silverlight.RichTextBox.Documents
                                 range(0, Children.Count), range(0, 0),
                                     null, EnumerateSubtree().ToDictionary(el => el, el => (Func<C1TextPointer, bool, C1TextPointer>)((p, ib) => ContentStart)), p =>
                                         {
-                                            oldItems.ForEach(el => Children.Add(el));
+                                            oldItems.ForEach(el => p.Element.Children.Add(el));
                                         }, p => { p.Element.Children.Clear(); });
                             break;
                     }
