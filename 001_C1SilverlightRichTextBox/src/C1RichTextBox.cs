@@ -396,17 +396,13 @@ namespace C1.Silverlight.RichTextBox
             if (steps.Count == 0)
                 return;
             List<RecordedChange> step = steps.Pop();
-            C1TextPointer caret = null;
             _replaying = true;
             try
             {
                 for (int i = 0; i < step.Count; i++)
                 {
                     RecordedChange change = step[undo ? step.Count - 1 - i : i];
-                    caret = FindPlace(change.Start);
-                    (undo ? change.Change.Undo : change.Change.Redo)(caret);
-                    if (!undo)
-                        caret = FindPlace(change.End);
+                    (undo ? change.Change.Undo : change.Change.Redo)(FindPlace(change.Start));
                 }
             }
             finally
@@ -414,7 +410,7 @@ namespace C1.Silverlight.RichTextBox
                 _replaying = false;
             }
             (undo ? _redoSteps : _undoSteps).Push(step);
-            caret = caret.ClosestCaret;
+            C1TextPointer caret = (undo ? FindPlace(step[0].Start) : FindPlace(step[step.Count - 1].End)).ClosestCaret;
             Selection = new C1TextRange(caret, caret);
         }
 

@@ -337,7 +337,7 @@ namespace C1.Silverlight.RichTextBox
                     AddRectangle(canvas, _columnX[c], _rowY[0], _columnWidth[c], height - _rowY[0], table.Columns[c].Background);
 
             // Row backgrounds go over the column backgrounds, across the table's columns.
-            for (int r = 0; r < rows && r < _rows.Length && columns > 0; r++)
+            for (int r = 0; r < rows; r++)
                 if (_rows[r] is C1TableRow && _rows[r].Background != null)
                     AddRectangle(canvas, _columnX[0], _rowY[r], _columnX[columns - 1] + _columnWidth[columns - 1] - _columnX[0], _rowHeight[r], _rows[r].Background);
 
