@@ -108,7 +108,11 @@ public abstract class ProvideAttributeTableBase : IProvideAttributeTable
         // The documentation is embedded as "<name>.Design.<name>.XML"; if that resource is absent
         // the stream is null and loading fails.
         var stream = designAssembly.GetManifestResourceStream(name + ".Design." + name + ".XML");
-        var doc = XDocument.Load(new StreamReader(stream));
+        XDocument doc;
+        using (var reader = new StreamReader(stream))
+        {
+            doc = XDocument.Load(reader);
+        }
         foreach (var member in doc.Descendants("member"))
         {
             var memberName = (string)member.Attribute("name");
