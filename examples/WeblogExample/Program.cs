@@ -37,7 +37,7 @@ namespace WeblogExample
             events.GetEvent<InitiaPayloadLoadedEvent>().Subscribe(user => Console.WriteLine("Payload: user {0}, posts: {1}; categories: {2}",
                 user.Username, string.Join(", ", user.Posts.Select(p => p.Permlink)), string.Join(", ", user.Categories.Select(c => c.Name))));
             events.GetEvent<GoToBlogPostEvent>().Subscribe(post => shown = post);
-            events.GetEvent<CommentCreatedEvent>().Subscribe(c => Console.WriteLine("Comment created by {0}, sending it", c.Name));
+            events.GetEvent<CommentCreatedEvent>().Subscribe(c => Console.WriteLine("Comment created by {0}", c.Name));
             Dispatcher.Current.Pump();
 
             string command = args.Length > 1 ? args[1] : string.Empty;

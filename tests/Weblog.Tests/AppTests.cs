@@ -133,7 +133,7 @@ namespace Weblog.Tests
         }
 
         [Fact]
-        public void ACommentIsPublishedThenStoredByTheServer()
+        public void ACommentIsStoredByTheServerThenPublished()
         {
             Start("http://blog.example/Default.aspx#BlogPost=hello-silverlight");
             Dispatcher.Current.Pump();
@@ -141,9 +141,9 @@ namespace Weblog.Tests
             Comment comment = new Comment { Name = "Carl", ClearEmailForNewComment = " Carl@Blog.Example", HTML = "Good read." };
             post.Comments.Add(comment);
             IoC.Get<ICreate<Comment>>().Create(comment);
-            Assert.Same(comment, _published.Last());
             Assert.Equal(EntityState.New, comment.EntityState);
             Dispatcher.Current.Pump();
+            Assert.Same(comment, _published.Last());
             Assert.Equal(3, comment.ID);
             Assert.NotNull(comment.CreatedDate);
             Assert.Equal("ccb40a1a9e8e03acd97f11c5cf3eb836", comment.EmailMD5Hash);

@@ -43,11 +43,13 @@ namespace Silverlight.Weblog.Client.DAL.Services
                 
                 }
 
-            },comment);
+                // Published once the server has accepted this comment.
+                if (!callback.EntitiesInError.Contains(comment))
+                {
+                    IoC.Get<IEventAggregator>().GetEvent<CommentCreatedEvent>().Publish(comment);
+                }
 
-            // Published right after the submit starts, not when it completes, so subscribers see
-            // the comment before the server has accepted it.
-            IoC.Get<IEventAggregator>().GetEvent<CommentCreatedEvent>().Publish(comment);
+            },comment);
         }
 
         #endregion

@@ -1,5 +1,6 @@
 namespace Silverlight.Weblog.Client.DAL.Services
 {
+    using System;
     using System.ComponentModel.Composition;
     using System.Windows;
     using Weblog.Common.IoC;
@@ -74,7 +75,7 @@ namespace Silverlight.Weblog.Client.DAL.Services
         {
             // Setting NavigationState changes the browser fragment. An exception here propagates,
             // unlike the two-pair overload.
-            Application.Current.Host.NavigationState = string.Format("{0}={1}", key, value);
+            Application.Current.Host.NavigationState = string.Format("{0}={1}", key, Uri.EscapeDataString(value));
         }
 
         private void MoveToFragment(string key, string value, string key2, string value2)
@@ -83,7 +84,7 @@ namespace Silverlight.Weblog.Client.DAL.Services
             // just doesn't happen.
             try
             {
-                Application.Current.Host.NavigationState = string.Format("{0}={1}&{2}={3}", key, value, key2, value2);
+                Application.Current.Host.NavigationState = string.Format("{0}={1}&{2}={3}", key, Uri.EscapeDataString(value), key2, Uri.EscapeDataString(value2));
             }
             catch
             {
