@@ -163,11 +163,9 @@ namespace C1.Silverlight.RichTextBox
         private void AddEdge(int index, RangeStyleEdge edge)
         {
             if (index < this._edges.Count)
-            {
                 edge.Next = _edges[index];
-                if (index > 0)
-                    _edges[index - 1].Next = edge;
-            }
+            if (index > 0)
+                _edges[index - 1].Next = edge;
             _edges.Insert(index, edge);
         }
 

@@ -146,7 +146,7 @@ namespace C1.Silverlight.RichTextBox
             var textBlock = new TextBlock
             {
                 FontFamily = DecodeFamily(family),
-                FontWeight = weight == 1 ? FontWeights.Bold : FontWeights.Normal,
+                FontWeight = DecodeWeight(weight),
                 FontStyle = style == 1 ? FontStyles.Italic : FontStyles.Normal,
                 FontSize = fontsize,
                 Text = c.ToString(),

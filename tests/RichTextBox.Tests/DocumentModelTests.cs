@@ -161,6 +161,13 @@ namespace RichTextBox.Tests
             events[0].Undo(events[0].Range.Start);
             Assert.Equal(0u, run.FontFamilyCode);
             Assert.False(p.Style.ContainsKey(C1TextElement.FontFamilyProperty));
+
+            // the computed style takes the element's own value, else the nearest ancestor's
+            doc.FontWeight = FontWeights.Light;
+            p.FontWeight = FontWeights.Black;
+            Assert.Equal(FontWeights.Bold, run.ComputedStyle[C1TextElement.FontWeightProperty]);
+            run.ClearValue(C1TextElement.FontWeightProperty);
+            Assert.Equal(FontWeights.Black, run.ComputedStyle[C1TextElement.FontWeightProperty]);
         }
 
         static IEnumerable<TextChangedAction> StyleChange(int count)

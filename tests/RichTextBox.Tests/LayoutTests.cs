@@ -61,6 +61,9 @@ namespace RichTextBox.Tests
 
             var drawn = Drawn(vm).Select(t => t.Text + "@" + t.Width + "," + Math.Round(t.Height, 1));
             Assert.Equal(new[] { "Hello world, @0,0", "wrap me@0,15.6", "Second@0,41.2" }, drawn);
+
+            // each weight is measured as it is: from SemiBold up a character is 0.66 x FontSize wide
+            Assert.Equal(3 * 0.66f * 12, TextHelper.Measure(new C1Run { Text = "abc", FontWeight = FontWeights.Black }, 0, 3), 3);
         }
 
         [Fact]
@@ -148,6 +151,19 @@ namespace RichTextBox.Tests
             var row = back.Children.OfType<Border>().Single();
             Assert.Equal("2,2,47.2,15.6", string.Format("{0:0.#},{1:0.#},{2:0.#},{3:0.#}", Canvas.GetLeft(back) + Canvas.GetLeft(row), Canvas.GetTop(back) + Canvas.GetTop(row), row.Width, row.Height));
             Assert.True(Canvas.GetZIndex(back) < ViewManager.BackgroundLayer);
+        }
+
+        [Fact]
+        public void RowGroupBordersSpanEveryColumnOfTheirRows()
+        {
+            Func<C1TableCell> cell = () => new C1TableCell { new C1Paragraph { new C1Run { Text = "x" } } };
+            var head = new C1TableRowGroup { BorderThickness = new Thickness(1), BorderBrush = new SolidColorBrush(Colors.Red) };
+            head.Add(new C1TableRow { Children = { cell(), cell() } });
+            var table = new C1Table { head };
+
+            var grid = new CellGrid(table);
+            Assert.Same(head, grid.GetBorder(0, 1, 0, 2).Source);
+            Assert.Same(head, grid.GetBorder(-1, 1, 0, 1).Source);
         }
 
         [Fact]

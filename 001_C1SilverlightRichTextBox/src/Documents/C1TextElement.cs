@@ -1109,14 +1109,14 @@ namespace C1.Silverlight.RichTextBox.Documents
         {
             get
             {
-                // Inherited values are laid over this element's own style from the root downward,
-                // so the nearest ancestor wins. Note that ancestor values also override this
-                // element's own inherited values.
+                // Inherited values are added to this element's own style from the parent upward;
+                // a value already there stays, so the element's own value wins, then the nearest
+                // ancestor's, as in GetValue.
                 var result = new C1TextElementStyle(Style);
 
                 foreach (var el in GetParents().Reverse<C1TextElement>())
                     foreach (var style in el.Style)
-                        if (style.Key.Inherited)
+                        if (style.Key.Inherited && !result.ContainsKey(style.Key))
                             result[style.Key] = style.Value;
 
                 return result;
@@ -1265,6 +1265,7 @@ namespace C1.Silverlight.RichTextBox.Documents
         private void HandleCollectionChanges()
         {
             C1TextChangedEventArgs textChangedArgs = null;
+            List<C1TextElement> cleared = null;
             Func<int, int, C1TextRange> range = (start, end) => new C1TextRange(new C1TextPointer(this, start), new C1TextPointer(this, end));
 
             // This builds the change notice, with its undo, redo and position transforms, before
@@ -1342,6 +1343,7 @@ namespace C1.Silverlight.RichTextBox.Documents
                             // them. Every pointer in the subtree, including ones in this element,
                             // collapses to ContentStart.
                             var oldItems = Children.Select(el => el.Clone()).ToList();
+                            cleared = Children.ToList();
                             textChangedArgs = new C1TextChangedEventArgs(this, TextChangedAction.Remove,
                                 range(0, Children.Count), range(0, 0),
                                     null, EnumerateSubtree().ToDictionary(el => el, el => (Func<C1TextPointer, bool, C1TextPointer>)((p, ib) => ContentStart)), p =>
@@ -1365,6 +1367,7 @@ namespace C1.Silverlight.RichTextBox.Documents
             // are never set anywhere else, so bypassing _children would leave them stale.
             _children.CollectionChanged += (s, e) =>
                 {
+                    var oldItems = e.OldItems;
                     switch (e.Action)
                     {
                         case NotifyCollectionChangedAction.Add:
@@ -1377,15 +1380,15 @@ namespace C1.Silverlight.RichTextBox.Documents
                             break;
 
                         case NotifyCollectionChangedAction.Reset:
-                            foreach (C1TextElement el in Children)
-                                el.Parent = this;
+                            // the cleared children are detached below, like removed ones
+                            oldItems = cleared;
                             break;
                     }
 
                     // Detached elements lose their parent and sibling links and report Index 0,
                     // which is what the Index documentation promises for parentless elements.
-                    if (e.OldItems != null)
-                        foreach (C1TextElement el in e.OldItems)
+                    if (oldItems != null)
+                        foreach (C1TextElement el in oldItems)
                         {
                             el.Parent = null;
                             el.Index = 0;

@@ -845,7 +845,7 @@ namespace C1.Silverlight.RichTextBox.Documents
                         sb.AppendFormat(_ic, height, vImage.Height);
                     }
                     var src = vImage.Source as BitmapImage;
-                    sb.AppendFormat(_ic, @" src=""{0}""/>", src.UriSource == null ? string.Empty : HttpUtility.HtmlEncode(src.UriSource.ToString()));
+                    sb.AppendFormat(_ic, @" src=""{0}""/>", src == null || src.UriSource == null ? string.Empty : HttpUtility.HtmlEncode(src.UriSource.ToString()));
                     return sb.ToString();
                 }
             }
@@ -969,18 +969,18 @@ namespace C1.Silverlight.RichTextBox.Documents
 
         /// <summary>
         /// Captures the value of the first width declaration up to a semicolon or the end, e.g.
-        /// "width: 40% ;" gives "40%".
+        /// "width: 40% ;" gives "40%"; border-width or max-width is not taken for it.
         /// </summary>
-        Regex cssWidthRegex = new Regex(@"\bwidth\s*:\s*(.*?)\s*(;|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        Regex cssWidthRegex = new Regex(@"(?<![\w-])width\s*:\s*(.*?)\s*(;|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         private string TableLengthToCss(C1TableLength l)
         {
             switch (l.UnitType)
             {
                 case C1TableUnitType.Percent:
-                    return l.Value + "%";
+                    return l.Value.ToString(_ic) + "%";
                 case C1TableUnitType.Pixel:
-                    return l.Value.ToString() + "px";
+                    return l.Value.ToString(_ic) + "px";
                 default:
                     return "auto";
             }
@@ -1017,9 +1017,11 @@ namespace C1.Silverlight.RichTextBox.Documents
             {
                 return default(C1TableLength);
             }
-            // When the length cannot be parsed the value left by TryParseLength is used as the
-            // pixel width.
-            HtmlStyle.TryParseLength(s, out res);
+            // A length that cannot be parsed leaves the column auto-sized.
+            if (!HtmlStyle.TryParseLength(s, out res))
+            {
+                return C1TableLength.Auto;
+            }
             return new C1TableLength(res);
         }
 

@@ -216,9 +216,10 @@ namespace C1.Silverlight.RichTextBox.Documents
         /// contains the position at which the value has been added.</returns>
         public int Add(object value)
         {
-            // Values that are not T are ignored silently, yet Count - 1 is still returned.
-            if (value is T)
-                this.Add((T)value);
+            // Values that are not T are ignored silently, and -1 is returned for them.
+            if (!(value is T))
+                return -1;
+            this.Add((T)value);
             return this.Count - 1;
         }
 
@@ -318,8 +319,8 @@ namespace C1.Silverlight.RichTextBox.Documents
         /// </summary>
         public object SyncRoot
         {
-            // Returns null, so callers cannot lock on this collection.
-            get { return null; }
+            // The owner's children collection, which every proxy over it shares.
+            get { return ((ICollection)_list).SyncRoot; }
         }
         #endregion
     }

@@ -101,8 +101,8 @@ namespace C1.Silverlight.RichTextBox
 					}
 
 					var colSpan2 = 0;
-					for (int i = rowStart; i < row && i < _grid.Count; i++)
-						colSpan2 = Math.Max((_grid[i].Count - 1) / 2, colSpan2);
+					for (int i = rowStart; i < row && i * 2 + 1 < _grid.Count; i++)
+						colSpan2 = Math.Max((_grid[i * 2 + 1].Count - 1) / 2, colSpan2);
 
 					CollapseBorders(rowStart, 0, row - rowStart, colSpan2, rowGroup.Key);
 				}
