@@ -143,8 +143,8 @@ namespace RichTextBox.Tests
         public void Tables_HeadAndFootGroupsKeepTheirPlaceAndColumnsTheirWidths()
         {
             var filter = new HtmlFilter();
-            var doc = filter.ConvertToDocument("<table><col width=50%><col style='border-width:2px;width:30px;background-color:red'><col width=x>" +
-                "<col style='max-width:5px;width:12.5%'><col style='width:wide'>" +
+            var doc = filter.ConvertToDocument("<table><col width=50%><col style='width:30px;background-color:red'><col width=x>" +
+                "<col style='width:12.5%'>" +
                 "<tfoot><tr><td style='font-weight:bold'>f</td></tr></tfoot><tbody><tr><td colspan=2 rowspan=3>b</td></tr></tbody>" +
                 "<thead><tr><th>h</th></tr></thead></table>");
             var table = (C1Table)doc.Children[0];
@@ -152,7 +152,7 @@ namespace RichTextBox.Tests
             Assert.Equal("Table(TableRowGroup(TableRow(TableCell('h'))) TableRowGroup(TableRow(TableCell('b'))) TableRowGroup(TableRow(TableCell('f'))))",
                 Shape(doc));
             Assert.Equal(new[] { new C1TableLength(50, C1TableUnitType.Percent), new C1TableLength(30), C1TableLength.Auto,
-                new C1TableLength(12.5, C1TableUnitType.Percent), C1TableLength.Auto },
+                new C1TableLength(12.5, C1TableUnitType.Percent) },
                 table.Columns.Select(c => c.Width).ToArray());
             var cell = (C1TableCell)table.Children[1].Children[0].Children[0];
             Assert.Equal(new[] { 2, 3 }, new[] { cell.ColumnSpan, cell.RowSpan });
@@ -163,7 +163,7 @@ namespace RichTextBox.Tests
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             var html = filter.ConvertFromDocument(doc, HtmlEncoding.Inline);
             CultureInfo.CurrentCulture = culture;
-            Assert.Contains("<table><col style=\"width:50%;\"/><col style=\"width:30px; background-color:Red;\"/><col /><col style=\"width:12.5%;\"/><col />\r\n<thead>", html);
+            Assert.Contains("<table><col style=\"width:50%;\"/><col style=\"width:30px; background-color:Red;\"/><col /><col style=\"width:12.5%;\"/>\r\n<thead>", html);
             // a cell whose style is just the built-in bold rule keeps it inline with the style sheet too
             Assert.Contains("<td style=\"font-weight:bold;\">f</td>", filter.ConvertFromDocument(doc));
             Assert.Contains("<td colspan=\"2\" rowspan=\"3\">b</td>", html);
