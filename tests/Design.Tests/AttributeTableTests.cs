@@ -20,7 +20,7 @@ namespace Design.Tests
         }
 
         [Fact]
-        public void Job9_TheControlIsShownAtTheToolboxRootWithTheDescriptionOfItsDocumentation()
+        public void TheControlIsShownAtTheToolboxRootWithTheDescriptionOfItsDocumentation()
         {
             Attribute[] attributes = Table.GetCustomAttributes(typeof(C1RichTextBox)).ToArray();
             ToolboxCategoryAttribute category = attributes.OfType<ToolboxCategoryAttribute>().Single();

@@ -25,7 +25,7 @@ namespace RichTextBox.Tests
         }
 
         [Fact]
-        public void Job3_EditsRaiseChangesThatUndoAndRedoWhileTrackedPositionsFollow()
+        public void EditsRaiseChangesThatUndoAndRedoWhileTrackedPositionsFollow()
         {
             var doc = Doc("Hello world");
             var events = new List<C1TextChangedEventArgs>();

@@ -18,7 +18,7 @@ namespace RichTextBox.Tests
         }
 
         [Fact]
-        public void Job4_PointersAndRangesNavigateAcrossTags()
+        public void PointersAndRangesNavigateAcrossTags()
         {
             // <p>"ab "<span>"cd"</span></p><p>"ef"</p>
             var doc = Doc("ab ", "ef");
@@ -48,7 +48,7 @@ namespace RichTextBox.Tests
         }
 
         [Fact]
-        public void Job5_EditCommandsReplaceBreakAndDeleteText()
+        public void EditCommandsReplaceBreakAndDeleteText()
         {
             var doc = Doc("Hello world");
             var replaced = EditExtensions.ReplaceText(new C1TextRange(At(Run(doc, 0), 6), At(Run(doc, 0), 11)), "there", null);
@@ -76,7 +76,7 @@ namespace RichTextBox.Tests
         }
 
         [Fact]
-        public void Job6_RangeStylesAreSweptIntoSegmentsAndMergedWithOtherOverrides()
+        public void RangeStylesAreSweptIntoSegmentsAndMergedWithOtherOverrides()
         {
             var doc = Doc("0123456789");
             var run = Run(doc, 0);

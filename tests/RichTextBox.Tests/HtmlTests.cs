@@ -40,7 +40,7 @@ namespace RichTextBox.Tests
         }
 
         [Fact]
-        public void Job1_HtmlBecomesADocument()
+        public void HtmlBecomesADocument()
         {
             var doc = Import("<p>Hello <b>bold</b><br>world</p><p>&lt;2&gt;</p>");
 
@@ -50,7 +50,7 @@ namespace RichTextBox.Tests
         }
 
         [Fact]
-        public void Job2_ADocumentBecomesHtml()
+        public void ADocumentBecomesHtml()
         {
             var link = new C1Hyperlink
             {

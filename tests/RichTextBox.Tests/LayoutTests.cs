@@ -47,7 +47,7 @@ namespace RichTextBox.Tests
         }
 
         [Fact]
-        public void Job7_DocumentIsLaidOutAtAWidthAndDrawnOntoTheCanvas()
+        public void DocumentIsLaidOutAtAWidthAndDrawnOntoTheCanvas()
         {
             var doc = DocumentModelTests.Doc("Hello world, wrap me", "Second");
             Canvas panel;
