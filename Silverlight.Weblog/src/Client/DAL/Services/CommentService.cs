@@ -33,18 +33,18 @@ namespace Silverlight.Weblog.Client.DAL.Services
         public void Create(Comment comment)
         {
             //this call will prevent an exception from throware with this detail: "Cannot add an entity that already exists."
-            DBContextContainer.Current.SubmitChanges(callback => 
+            DBContextContainer.Current.SubmitChanges(submitOperation => 
             {
                 // The submit error is marked handled only when every entity in error is a Comment
                 // and at least two entities were added. Any other error stays unhandled.
-                if (callback.EntitiesInError.All(entity => entity is Comment) && callback.ChangeSet.AddedEntities.Count() >= 2)
+                if (submitOperation.EntitiesInError.All(entity => entity is Comment) && submitOperation.ChangeSet.AddedEntities.Count() >= 2)
                 {
-                    callback.MarkErrorAsHandled();
+                    submitOperation.MarkErrorAsHandled();
                 
                 }
 
                 // Published once the server has accepted this comment.
-                if (!callback.EntitiesInError.Contains(comment))
+                if (!submitOperation.EntitiesInError.Contains(comment))
                 {
                     IoC.Get<IEventAggregator>().GetEvent<CommentCreatedEvent>().Publish(comment);
                 }

@@ -45,12 +45,12 @@ namespace Silverlight.Weblog.Client.DAL.Services
                 // The server query is asynchronous. An empty result publishes no
                 // GoToBlogPostEvent, so nothing navigates for an unknown permlink.
                 DBContextContainer.Current.Load(DBContextContainer.Current.GetBlogPostByPermlinkQuery(permlink),
-                                    initial =>
+                                    loadOperation =>
                                     {
                                         // Only the first matching post is published.
-                                        if (initial.Entities.Any())
+                                        if (loadOperation.Entities.Any())
                                         {
-                                            IoC.Get<IEventAggregator>().GetEvent<GoToBlogPostEvent>().Publish(initial.Entities.First());
+                                            IoC.Get<IEventAggregator>().GetEvent<GoToBlogPostEvent>().Publish(loadOperation.Entities.First());
                                         }
                                     },null);
             }

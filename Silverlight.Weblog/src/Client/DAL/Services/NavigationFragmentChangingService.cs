@@ -42,33 +42,33 @@ namespace Silverlight.Weblog.Client.DAL.Services
             eventAggragator.GetEvent<SearchTermEvent>().Subscribe(NavigateToSearch);
         }
 
-        public void NavigateToSearch(SearchEventData obj)
+        public void NavigateToSearch(SearchEventData searchData)
         {
             // For example, SearchEventData("wpf", "bob") becomes the fragment
             // "Search=wpf&Username=bob".
-            MoveToFragment("Search", obj.SearchTerm, "Username", obj.Username);  
+            MoveToFragment("Search", searchData.SearchTerm, "Username", searchData.Username);  
         }
 
-        public void NavigateToCategory(Category obj)
+        public void NavigateToCategory(Category category)
         {
-            // obj.User must be loaded; a Category without its User throws here.
-            MoveToFragment("Category", obj.Name, "Username", obj.User.Username);
+            // category.User must be loaded; a Category without its User throws here.
+            MoveToFragment("Category", category.Name, "Username", category.User.Username);
         }
 
-        public void NavigateToBlogPostPermlinkEvent(string obj)
+        public void NavigateToBlogPostPermlinkEvent(string permlink)
         {
-            MoveToFragment("BlogPost", obj);
+            MoveToFragment("BlogPost", permlink);
         }
 
-        public void NavigateToHomePage(User obj)
+        public void NavigateToHomePage(User user)
         {
             // A null user still navigates, giving the fragment "Home=" with an empty value.
-            MoveToFragment("Home", obj!=null? obj.Username : string.Empty);
+            MoveToFragment("Home", user!=null? user.Username : string.Empty);
         }
 
-        public void NavigateToBlogPost(BlogPost obj)
+        public void NavigateToBlogPost(BlogPost post)
         {
-            MoveToFragment("BlogPost", obj.Permlink);
+            MoveToFragment("BlogPost", post.Permlink);
         }
 
         private void MoveToFragment(string key, string value)
