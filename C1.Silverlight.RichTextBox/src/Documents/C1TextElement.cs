@@ -336,10 +336,10 @@ namespace C1.Silverlight.RichTextBox.Documents
         {
             get
             {
-                for (var obj = this; obj != null; obj = obj.Parent)
+                for (var element = this; element != null; element = element.Parent)
                 {
                     object val;
-                    if (obj.Style.TryGetValue(VisibilityProperty, out val)
+                    if (element.Style.TryGetValue(VisibilityProperty, out val)
                         && val.Equals(C1Visibility.Collapsed))
                         return true;
                 }
@@ -1320,12 +1320,12 @@ namespace C1.Silverlight.RichTextBox.Documents
 
                         case NotifyCollectionChangedAction.Replace:
                             var ix = e.NewStartingIndex;
-                            var transforms2 = new Dictionary<C1TextElement, Func<C1TextPointer, bool, C1TextPointer>>
+                            var replaceTransforms = new Dictionary<C1TextElement, Func<C1TextPointer, bool, C1TextPointer>>
                                 {
                                     { this, (p, ib) => new C1TextPointer(this, p.Offset == ix || p.Offset == ix + 1 ? (ib != false ? ix + 1 : ix) : p.Offset) }
                                 };
                             foreach (var el in Children[ix].EnumerateSubtree())
-                                transforms2[el] = (p, ib) => new C1TextPointer(this, ib != false ? ix + 1 : ix);
+                                replaceTransforms[el] = (p, ib) => new C1TextPointer(this, ib != false ? ix + 1 : ix);
 
                             var oldItemClone = (e.OldItems[0] as C1TextElement).Clone();
                             var newItemClone = (e.NewItems[0] as C1TextElement).Clone();
@@ -1335,7 +1335,7 @@ namespace C1.Silverlight.RichTextBox.Documents
 
                             textChangedArgs = new C1TextChangedEventArgs(this, TextChangedAction.Replace,
                                 range(e.NewStartingIndex, e.NewStartingIndex + 1), range(e.NewStartingIndex, e.NewStartingIndex + 1),
-                                    null, transforms2, undo, redo);
+                                    null, replaceTransforms, undo, redo);
                             break;
 
                         case NotifyCollectionChangedAction.Reset:

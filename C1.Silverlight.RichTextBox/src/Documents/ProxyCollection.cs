@@ -189,17 +189,17 @@ namespace C1.Silverlight.RichTextBox.Documents
         /// </summary>
         private int TransformIndex(int index)
         {
-            int proxyIndex = 0;
+            int listIndex = 0;
             foreach (C1TextElement element in _list)
             {
                 if (element is T)
                 {
                     if (index == 0)
-                        return proxyIndex;
+                        return listIndex;
                     index--;
                 }
                 // Counts every element, T or not, so the result is a position in the full list.
-                proxyIndex++;
+                listIndex++;
             }
             // Past the last T, the leftover index is added to the list length. For example, with 3
             // elements of which 2 are T, proxy index 2 gives 3 (append) and proxy index 3 gives 4.
