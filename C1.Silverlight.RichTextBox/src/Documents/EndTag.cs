@@ -33,7 +33,7 @@ namespace C1.Silverlight.RichTextBox.Documents
             // An end tag never equals a start tag, even for the same element, because the cast to
             // EndTag fails.
             EndTag tag = obj as EndTag;
-            return tag != null && (object)tag.Element == (object)this.Element;
+            return tag != null && tag.Element == this.Element;
         }
 
         ///<summary>

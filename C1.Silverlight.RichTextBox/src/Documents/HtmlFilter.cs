@@ -99,8 +99,8 @@ namespace C1.Silverlight.RichTextBox.Documents
         C1Document ParseDocument(string html, Uri baseUri)
         {
             // parse XML
-            var filter = new HtmlParser();
-            var list = filter.Parse(html);
+            var parser = new HtmlParser();
+            var list = parser.Parse(html);
 
             // convert to C1Document
             var doc = new C1Document();
@@ -112,12 +112,12 @@ namespace C1.Silverlight.RichTextBox.Documents
                 list[0].Style.Apply(doc);
                 list.RemoveAt(0);
             }
-            var worker = doc as C1TextElement;
+            C1TextElement parent = doc;
             // Each call consumes one fragment and returns the element that should receive the next
             // one.
             while (list.Count > 0)
             {
-                worker = ParseHtmlFragment(list, baseUri, worker);
+                parent = ParseHtmlFragment(list, baseUri, parent);
             }
             return doc;
         }
@@ -603,8 +603,8 @@ namespace C1.Silverlight.RichTextBox.Documents
                     // Class names are numbered from zero after the four built-in rules, so the
                     // first extra style becomes "c0", the second "c1"; the built-ins keep a null
                     // value and never get a class.
-                    string key = string.Format(_ic, "c{0}", styleSheet.Count - CSS_BUILTINCOUNT);
-                    styleSheet[text] = key;
+                    string className = string.Format(_ic, "c{0}", styleSheet.Count - CSS_BUILTINCOUNT);
+                    styleSheet[text] = className;
                 }
             }
             foreach (var c in e.Children)
@@ -620,14 +620,14 @@ namespace C1.Silverlight.RichTextBox.Documents
 
             // add html attributes
             // NOTE: HTML is case sensitive and ids are commonly specified in a case sensitive manner.
-            var id = string.IsNullOrEmpty(e.Id) ? string.Empty : string.Format(" id=\"{0}\"", HttpUtility.HtmlEncode(e.Id ?? ""));
-            object obj;
-            if (e.Style.TryGetValue(C1TextElement.ToolTipProperty, out obj) && obj is string)
+            var attributes = string.IsNullOrEmpty(e.Id) ? string.Empty : string.Format(" id=\"{0}\"", HttpUtility.HtmlEncode(e.Id ?? ""));
+            object toolTip;
+            if (e.Style.TryGetValue(C1TextElement.ToolTipProperty, out toolTip) && toolTip is string)
             {
-                id += " title=\"" + HttpUtility.HtmlEncode((string)obj) + "\"";
+                attributes += " title=\"" + HttpUtility.HtmlEncode((string)toolTip) + "\"";
             }
 
-            var tag = BuildTag(e, id, styleDef, styleSheet);
+            var tag = BuildTag(e, attributes, styleDef, styleSheet);
             sb.Append(tag);
             if (e is C1Table)
             {
@@ -754,8 +754,7 @@ namespace C1.Silverlight.RichTextBox.Documents
             if (list != null)
             {
                 var tag = "ul";
-                var markerStyle = list.MarkerStyle;
-                switch (markerStyle)
+                switch (list.MarkerStyle)
                 {
                     case TextMarkerStyle.LowerRoman:
                     case TextMarkerStyle.UpperRoman:
@@ -783,8 +782,8 @@ namespace C1.Silverlight.RichTextBox.Documents
                 var src = tableRowGroup.GetValue<HtmlNode>(HtmlNodeProperty);
                 // Row groups parsed from thead or tfoot keep that tag name; groups created in the
                 // editor fall back to tbody.
-                var nd = (src != null && !string.IsNullOrEmpty(src.Name)) ? src.Name : "tbody";
-                return string.Format(_ic, "\r\n<{0}{1}{2}>", nd, attributes, style);
+                var tagName = (src != null && !string.IsNullOrEmpty(src.Name)) ? src.Name : "tbody";
+                return string.Format(_ic, "\r\n<{0}{1}{2}>", tagName, attributes, style);
             }
             var row = e as C1TableRow;
             if (row != null)
@@ -794,10 +793,10 @@ namespace C1.Silverlight.RichTextBox.Documents
             var cell = e as C1TableCell;
             if (cell != null)
             {
-                var span1 = (cell.RowSpan > 1) ? string.Format(_ic, @" rowspan=""{0}""", cell.RowSpan) : string.Empty;
-                var span2 = (cell.ColumnSpan > 1) ? string.Format(_ic, @" colspan=""{0}""", cell.ColumnSpan) : string.Empty;
+                var rowSpan = (cell.RowSpan > 1) ? string.Format(_ic, @" rowspan=""{0}""", cell.RowSpan) : string.Empty;
+                var columnSpan = (cell.ColumnSpan > 1) ? string.Format(_ic, @" colspan=""{0}""", cell.ColumnSpan) : string.Empty;
                 // Header cells are written back as td, since the th origin is not tracked.
-                return string.Format(_ic, "\r\n<td{0}{1}{2}{3}>", attributes, style, span2, span1);
+                return string.Format(_ic, "\r\n<td{0}{1}{2}{3}>", attributes, style, columnSpan, rowSpan);
             }
             var p = e as C1Paragraph;
             if (p != null)

@@ -34,7 +34,7 @@ namespace C1.Silverlight.RichTextBox.Documents
             // Two start tags are equal only when they wrap the same element instance; reference
             // comparison avoids any Equals override on the element.
             StartTag tag = obj as StartTag;
-            return tag != null && (object)tag.Element == (object)this.Element;
+            return tag != null && tag.Element == this.Element;
         }
 
         ///<summary>
