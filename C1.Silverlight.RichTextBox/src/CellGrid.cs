@@ -100,11 +100,11 @@ namespace C1.Silverlight.RichTextBox
 						}
 					}
 
-					var colSpan2 = 0;
+					var groupColSpan = 0;
 					for (int i = rowStart; i < row && i * 2 + 1 < _grid.Count; i++)
-						colSpan2 = Math.Max((_grid[i * 2 + 1].Count - 1) / 2, colSpan2);
+						groupColSpan = Math.Max((_grid[i * 2 + 1].Count - 1) / 2, groupColSpan);
 
-					CollapseBorders(rowStart, 0, row - rowStart, colSpan2, rowGroup.Key);
+					CollapseBorders(rowStart, 0, row - rowStart, groupColSpan, rowGroup.Key);
 				}
 				else
 				{
@@ -166,9 +166,9 @@ namespace C1.Silverlight.RichTextBox
 		/// </summary>
 		public BorderSide GetBorder(int row1, int col1, int row2, int col2)
 		{
-			var a = this[row1, col1];
+			var cell = this[row1, col1];
 			// If the two cells are actually the same cell, return null
-			if (a != null && a == this[row2, col2])
+			if (cell != null && cell == this[row2, col2])
 				return null;
 
 			int newRow, newCol;
@@ -203,8 +203,8 @@ namespace C1.Silverlight.RichTextBox
 			int row, col;
 			FixBorderCoord(row1, col1, row2, col2, out row, out col);
 
-			var border2 = RawGet(row, col) as BorderSide;
-			if (border2 == null || border.CompareTo(border2) > 0)
+			var existing = RawGet(row, col) as BorderSide;
+			if (existing == null || border.CompareTo(existing) > 0)
 				RawSet(row, col, border);
 		}
 

@@ -22,7 +22,7 @@ namespace C1.Silverlight.RichTextBox
         /// Element must be a C1Run, and the Range offsets index into that run. For Start 2 and End
         /// 5 this returns the three characters at offsets 2 to 4.
         /// </summary>
-        public string Text { get { return ((object)Fragment.Element as C1Run).Text.Substring(Range.Start.Offset, Range.End.Offset - Range.Start.Offset); } }
+        public string Text { get { return (Fragment.Element as C1Run).Text.Substring(Range.Start.Offset, Range.End.Offset - Range.Start.Offset); } }
         public T GetValue<T>(StyleProperty prop)
         {
             object v; 

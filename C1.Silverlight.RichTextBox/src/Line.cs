@@ -164,12 +164,12 @@ namespace C1.Silverlight.RichTextBox
       get
       {
         var result = RelativeLeft;
-        bool nonexisting = true;
+        bool trailing = true;
         for (int i = Fragments.Count - 1; i >= 0; i--)
         {
           var fragment = Fragments[i];
-          result += nonexisting ? fragment.Width : fragment.TotalWidth;
-          nonexisting = nonexisting && fragment.Width == 0;
+          result += trailing ? fragment.Width : fragment.TotalWidth;
+          trailing = trailing && fragment.Width == 0;
         }
         return result;
       }
@@ -310,7 +310,7 @@ namespace C1.Silverlight.RichTextBox
     {
 			// Falls back to the last fragment for positions past the line end. Throws if the line
 			// has no fragments.
-			return this.Fragments.FirstOrDefault(f => position <= (C1TextPointer)f.EndPosition) ?? Fragments.Last();
+			return this.Fragments.FirstOrDefault(f => position <= f.EndPosition) ?? Fragments.Last();
     }
 
     /// <summary>

@@ -84,10 +84,10 @@ namespace C1.Silverlight.RichTextBox
 
 		public IEnumerable<UIElement> Clean()
 		{
-			foreach (var line in _drawCache.Where(kv => kv.Value.Generation != _generation).ToList())
+			foreach (var entry in _drawCache.Where(kv => kv.Value.Generation != _generation).ToList())
 			{
-				_drawCache.Remove(line.Key);
-				yield return line.Value.UIElement;
+				_drawCache.Remove(entry.Key);
+				yield return entry.Value.UIElement;
 			}
 
 			foreach (var el in _oldElements)

@@ -13,8 +13,8 @@ namespace C1.Silverlight.RichTextBox
 {
     internal class ListView : FlowView
     {
-        public ListView(ViewManager view, C1TextElement element) 
-            : base (view, element)
+        public ListView(ViewManager viewManager, C1TextElement element) 
+            : base (viewManager, element)
         {
         }
 
@@ -22,9 +22,9 @@ namespace C1.Silverlight.RichTextBox
         /// Bullets are drawn here and not in layout, so only lines that intersect the viewport get
         /// one.
         /// </summary>
-        public override void Draw(DrawContext styleOverride)
+        public override void Draw(DrawContext context)
         {
-            base.Draw(styleOverride);
+            base.Draw(context);
 
             double start = ViewManager.Viewport.Top;
             double end = ViewManager.Viewport.Bottom;
@@ -33,17 +33,17 @@ namespace C1.Silverlight.RichTextBox
 
             // The list's start number. With StartIndex 1 and two C1ListItem siblings before the
             // item, the marker reads 3.
-            int counter = Element.GetValue<int>(C1List.StartIndexProperty);           
+            int startIndex = Element.GetValue<int>(C1List.StartIndexProperty);           
             foreach (var line in lines)
             {
-                var items = line.Fragments;
-                if (items.Count == 0) continue;
-                var item = items[0].Element as C1ListItem;
+                var fragments = line.Fragments;
+                if (fragments.Count == 0) continue;
+                var item = fragments[0].Element as C1ListItem;
                 // Only direct children of this list get a marker, so a nested list's items are
                 // left to that list's own view.
                 if (item == null || item.Parent != Element) continue;
                 
-                int number = counter + Element.Children.Take(item.Index).Count(el => el is C1ListItem);
+                int number = startIndex + Element.Children.Take(item.Index).Count(el => el is C1ListItem);
 
                 FrameworkElement bullet;
                 float baseline, width;
@@ -56,7 +56,7 @@ namespace C1.Silverlight.RichTextBox
                 if (bullet != null && l != null)
                 {
                     ViewManager.Draw(new Line(this), bullet);
-                    Canvas.SetZIndex(bullet, 30);
+                    Canvas.SetZIndex(bullet, ViewManager.InlineLayer);
                     // Puts the marker to the left of the text by its full width. For images this
                     // includes an 8 pixel gap.
                     Canvas.SetLeft(bullet, l.Left - width);

@@ -317,34 +317,34 @@ namespace C1.Silverlight.RichTextBox
         /// </summary>
         public List<Line> GetLines(C1TextPointer position)
         {
-            var viewStack = new List<Line>();
-            var viewObj = this;
-            while (viewObj != null && viewObj.Lines.Count > 0)
+            var lines = new List<Line>();
+            var view = this;
+            while (view != null && view.Lines.Count > 0)
             {
-                var index = Algorithms.FindValue(viewObj.Lines,
-                    l => (C1TextPointer)l.Start, l => (C1TextPointer)l.End, position);
+                var index = Algorithms.FindValue(view.Lines,
+                    l => l.Start, l => l.End, position);
                 // Out-of-range results are clamped to the first or last line.
                 if (index < 0)
                 {
                     index = 0;
                 }
-                else if (index == viewObj.Lines.Count)
+                else if (index == view.Lines.Count)
                 {
-                    index = viewObj.Lines.Count - 1;
+                    index = view.Lines.Count - 1;
                 }
                 // A backward-leaning position at the start of a line belongs to the end of the
                 // previous line, so the caret stays on the line it came from at a wrap.
-                if (index > 0 && viewObj.Lines[index].Start == position && position.LogicalDirection == LogicalDirection.Backward)
+                if (index > 0 && view.Lines[index].Start == position && position.LogicalDirection == LogicalDirection.Backward)
                 {
                     index--;
                 }
 
-                viewStack.Add(viewObj.Lines[index]);
+                lines.Add(view.Lines[index]);
                 // Descends into the view of the element owning the matching fragment; the loop
                 // ends when that element has no view or no lines.
-                viewObj = ViewManager.GetView(viewStack.Last().FindFragment(position).Element);
+                view = ViewManager.GetView(lines.Last().FindFragment(position).Element);
             }
-            return viewStack;
+            return lines;
         }
 
         public virtual void ChildSizeChanged(C1TextElement child)
@@ -366,9 +366,8 @@ namespace C1.Silverlight.RichTextBox
             // Width is the widest line and height is the bottom of the last line, relative to the
             // first. Lines at 0 (h 10) and 10 (h 12) give a height of 22. No lines gives a zero
             // size.
-            var size = lines.Count > 0 ? new Sizef(lines.Max(l => l.Width), lines[lines.Count - 1].RelativeTop +
+            return lines.Count > 0 ? new Sizef(lines.Max(l => l.Width), lines[lines.Count - 1].RelativeTop +
                 lines[lines.Count - 1].Height) : default(Sizef);
-            return new Sizef(size.Width, size.Height);
         }
     }
 }

@@ -9,8 +9,8 @@ namespace C1.Silverlight.RichTextBox
     {
         Grid _grid;
 
-        public UIContainerView(ViewManager documentView, Documents.C1TextElement element)
-            : base(documentView, element)
+        public UIContainerView(ViewManager viewManager, Documents.C1TextElement element)
+            : base(viewManager, element)
         {
             _grid = new Grid();
 
@@ -23,17 +23,17 @@ namespace C1.Silverlight.RichTextBox
 
         public void UpdateSize()
         {
-            var test = GetChild();
+            var child = GetChild();
 
-            if (test == null) return;
+            if (child == null) return;
 
-            float w = test.ActualWidth < double.PositiveInfinity ? (float)test.ActualWidth : 0f;
-            float h = test.ActualHeight < double.PositiveInfinity ? (float)test.ActualHeight : 0f;
+            float w = child.ActualWidth < double.PositiveInfinity ? (float)child.ActualWidth : 0f;
+            float h = child.ActualHeight < double.PositiveInfinity ? (float)child.ActualHeight : 0f;
 
             DesiredSize = new Sizef(w, h);
         }
 
-        public override void Draw(DrawContext styleOverride)
+        public override void Draw(DrawContext context)
         {
             var child = GetChild();
 
