@@ -7,8 +7,6 @@ namespace C1.Silverlight.RichTextBox {
 
     public static class EditExtensions {
         public static C1TextPointer Delete(this C1TextRange range) {
-            var rt = range.Start.Element.Root;
-
             // Start and end are tracked as AutoTextPosition so they stay valid while elements are
             // removed and split; plain pointers would go stale during the loop.
             AutoTextPosition start = new AutoTextPosition(range.Start), end = new AutoTextPosition(range.End);
@@ -92,11 +90,11 @@ namespace C1.Silverlight.RichTextBox {
                 // Enter in an empty list item ends the list for that item instead of adding
                 // another empty item.
                 if (item.HasContent) {
-                    var item2 = Insert<C1ListItem>(position);
+                    var newItem = Insert<C1ListItem>(position);
                     // A new leaf item gets a paragraph holding an empty run so it can take a
                     // caret.
-                    if (item2.IsLeaf) {
-                        item2.Children.Add(new C1Paragraph() {
+                    if (newItem.IsLeaf) {
+                        newItem.Children.Add(new C1Paragraph() {
                             new C1Run()
                         });
                     }
@@ -104,9 +102,9 @@ namespace C1.Silverlight.RichTextBox {
                     UndoList(item.ContentRange);
                 }
             } else {
-                var item2 = Insert<C1Paragraph>(position);
-                if (item2.IsLeaf) {
-                    item2.Children.Add(new C1Run());
+                var paragraph = Insert<C1Paragraph>(position);
+                if (paragraph.IsLeaf) {
+                    paragraph.Children.Add(new C1Run());
                 }
             }
             // The handler is detached so later edits do not keep moving this closure's copy of the
@@ -117,21 +115,21 @@ namespace C1.Silverlight.RichTextBox {
         }
 
         public static C1TextPointer InsertSoftLineBreak(this C1TextPointer position) {
-            var pos2 = position;
+            var result = position;
             var parent = position.Element.GetParents().LastOrDefault(e => e is C1Block || e is C1Document);
             // At the very end of the enclosing block the element is split first and the pointer
             // moved to the new part, so the line break lands before the caret, not after it.
-            if (parent != null && parent.ContentEnd.DistanceTo(pos2) == 0) {
-                C1TextPointer r = pos2.Element.Split(pos2.Offset, true);
+            if (parent != null && parent.ContentEnd.DistanceTo(result) == 0) {
+                C1TextPointer r = result.Element.Split(result.Offset, true);
                 C1TextElement b = r.Element.Children[r.Offset];
-                pos2 = b.ContentStart;
+                result = b.ContentStart;
 
                 ReplaceText(new C1TextRange(position, position), "\n", null);
             } else {
-                pos2 = ReplaceText(new C1TextRange(position, position), "\n", null).End;
+                result = ReplaceText(new C1TextRange(position, position), "\n", null).End;
             }
 
-            return pos2;
+            return result;
         }
 
         public static C1TextRange ReplaceText(C1TextRange range, string text, C1Run styledRun) {
@@ -293,12 +291,12 @@ namespace C1.Silverlight.RichTextBox {
             var blocks = range.Blocks.ToList();
             if (blocks.Count > 0) {
                 var first = blocks.First().Index;
-                var last = blocks.Last().Index - blocks.First().Index + 1;
+                var count = blocks.Last().Index - blocks.First().Index + 1;
 
                 list = new C1List();
                 // The list wraps the contiguous run of siblings from the first to the last
                 // selected block, so every block must share the first block's parent.
-                blocks.First().Parent.Group(list, first, last);
+                blocks.First().Parent.Group(list, first, count);
 
                 blocks.ForEach(b => {
                     b.Parent.Group(new C1ListItem(), b.Index, 1);

@@ -26,7 +26,7 @@ namespace C1.Silverlight.RichTextBox
 		private static DispatcherTimer _openTimer;
 		private static DispatcherTimer _closeTimer;
 		private static bool _shouldOpenAgain = true;
-		private static DateTime _lastToolTipOpenedTime = DateTime.MinValue;
+		private static DateTime _lastToolTipClosedTime = DateTime.MinValue;
 		private static ToolTip _currentToolTip;
 		private static object _currentToolTipElement;
 		private static object _owner;
@@ -71,7 +71,7 @@ namespace C1.Silverlight.RichTextBox
 				_owner = element;
 				_lastEnterSource = element;
 
-				if (DateTime.Now - _lastToolTipOpenedTime <= TimeSpan.FromMilliseconds(_betweenShowDelay))
+				if (DateTime.Now - _lastToolTipClosedTime <= TimeSpan.FromMilliseconds(_betweenShowDelay))
 				{
 					OpenAutomaticToolTip(content);
 				}
@@ -156,7 +156,7 @@ namespace C1.Silverlight.RichTextBox
 			_lastEnterSource = null;
 			// This records when the tooltip closed. An enter within 100 ms of it opens at once
 			// instead of waiting 400 ms.
-			_lastToolTipOpenedTime = DateTime.Now;
+			_lastToolTipClosedTime = DateTime.Now;
 			// This blocks reopening until OnMouseLeave sets it back, so a tooltip closed by
 			// timeout or a key stays shut while the pointer remains.
 			_shouldOpenAgain = false;
